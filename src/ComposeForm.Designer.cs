@@ -97,7 +97,7 @@ namespace RCSMessage
             lblMobile.AutoSize = true;
 
             txtMobile.Font = new Font("Segoe UI", 12F);
-            txtMobile.PlaceholderText = "e.g. 919000000001";
+            lblMobile.Text += " (e.g. 919000000001)";
             txtMobile.Location = new Point(30, 55);
             txtMobile.Size = new Size(730, 29);
 

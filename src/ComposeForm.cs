@@ -216,7 +216,7 @@ namespace RCSMessage
                     // The split limit of 2 keeps commas inside the message: 919000000001,Hello,
                     // world gives 919000000001 and Hello, world. Lines with no comma are dropped
                     // without notice, and quote characters stay part of the text.
-                    var parts = line.Split(',', 2);
+                    var parts = line.Split(new[] { ',' }, 2);
                     if (parts.Length >= 2)
                     {
                         _bulkData.Rows.Add(parts[0].Trim(), parts[1].Trim());

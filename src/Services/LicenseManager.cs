@@ -33,7 +33,7 @@ namespace RCSMessage.Services
         public static DateTime GetTrialEndTime(DatabaseService dbService)
         {
             string installDateStr = dbService.GetSetting(InstallDateKey);
-            if (!string.IsNullOrEmpty(installDateStr) && DateTime.TryParse(installDateStr, out var installDate))
+            if (!string.IsNullOrEmpty(installDateStr) && DateTime.TryParse(installDateStr, null, System.Globalization.DateTimeStyles.RoundtripKind, out var installDate))
             {
                 return installDate.AddDays(TrialDurationDays);
             }
