@@ -294,7 +294,7 @@ namespace RCSMessage
         {
             try
             {
-                string url = "https://rcs.vendor.example/api/desktop/version";
+                string url = (_dbService.GetSetting("VendorApiUrl") ?? "https://rcs.vendor.example").TrimEnd('/') + "/api/desktop/version";
                 using var client = new HttpClient();
                 // Caps the request at 10 seconds, so a slow server ends in the catch below rather
                 // than leaving the task pending.
