@@ -120,7 +120,7 @@ namespace RCSMessage.Tests
                 Assert.Equal("FAILED", noFile.Status);
                 Assert.Contains("File not found", noFile.Reason);
 
-                int id = _db.LogTransfer(new TransferLog { TxnId = "T4", Mobile = "919800000003", Message = "x", Type = "TEXT", Status = "PENDING", Response = "", Timestamp = DateTime.UtcNow.AddYears(-30) });
+                int id = _db.LogTransfer(new TransferLog { TxnId = "T4", Mobile = "919800000003", Message = "x", Type = "TEXT", Status = "SUCCESS", Response = "", Timestamp = DateTime.UtcNow.AddYears(-30) });
                 await _stand.Control("unpair");
                 var unpaired = await automation.SendRcsMessageAsync("919800000003", "x", "T4", "", id);
                 Assert.Equal("FAILED", unpaired.Status);

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Net.Http;
-using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using RCSMessage.Services;
@@ -30,25 +28,6 @@ namespace RCSMessage.Tests
             _db.SaveSetting("VendorApiUrl", stand.Server.BaseUrl);
         }
 
-        private static T Get<T>(Form1 form, string field) => (T)typeof(Form1).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(form);
-
-        private static void Click(Form1 form, string handler) =>
-            typeof(Form1).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(form, new object[] { form, EventArgs.Empty });
-
-        /// <summary>
-        /// Runs the window's message loop until the condition holds.
-        /// </summary>
-        private static void Pump(Func<bool> condition, int seconds)
-        {
-            var end = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition())
-            {
-                Assert.True(DateTime.UtcNow < end, $"Not reached within {seconds} s");
-                Application.DoEvents();
-                Thread.Sleep(50);
-            }
-        }
-
         private static bool HasBanner(Form1 form, string version) => form.Controls.OfType<Label>().Any(l => l.Text == $"New Version v{version} Available!");
 
         [Fact]
@@ -59,11 +38,11 @@ namespace RCSMessage.Tests
             using var form = new Form1();
             form.Show();
 
-            Assert.Contains("http://localhost:8085/api/rcs/send (POST)", Get<Label>(form, "lblApiEndpoint").Text);
-            Assert.Equal("919800000020", Get<DataGridView>(form, "dgvHistory").Rows[0].Cells["Mobile"].Value);
-            var countdown = Get<Label>(form, "_lblTrialCountdown");
-            Pump(() => countdown.Text.StartsWith("Trial remaining: 2d 23h"), 5);
-            Assert.True(Get<Button>(form, "_btnBuyCountdown").Visible && Get<Button>(form, "btnStartStop").Enabled);
+            Assert.Contains("http://localhost:8085/api/rcs/send (POST)", Ui.Field<Label>(form, "lblApiEndpoint").Text);
+            Assert.Equal("919800000020", Ui.Field<DataGridView>(form, "dgvHistory").Rows[0].Cells["Mobile"].Value);
+            var countdown = Ui.Field<Label>(form, "_lblTrialCountdown");
+            Ui.Pump(() => countdown.Text.StartsWith("Trial remaining: 2d 23h"), 5);
+            Assert.True(Ui.Field<Button>(form, "_btnBuyCountdown").Visible && Ui.Field<Button>(form, "btnStartStop").Enabled);
         }
 
         [Fact]
@@ -72,8 +51,8 @@ namespace RCSMessage.Tests
             _db.SaveSetting("InstallDate", DateTime.UtcNow.AddDays(-3).AddMinutes(-5).ToString("O"));
             using var form = new Form1();
 
-            Assert.False(Get<Button>(form, "btnStartStop").Enabled);
-            Assert.False(Get<Button>(form, "btnCompose").Enabled);
+            Assert.False(Ui.Field<Button>(form, "btnStartStop").Enabled);
+            Assert.False(Ui.Field<Button>(form, "btnCompose").Enabled);
             Assert.Contains(form.Controls.OfType<Panel>(), p => p.Controls.OfType<Label>().Any(l => l.Text.Contains("Trial Version Expired")));
         }
 
@@ -82,38 +61,70 @@ namespace RCSMessage.Tests
         {
             int port = StandInFixture.FreePort();
             _db.SaveSetting("ApiPort", port.ToString());
+            _db.SaveSetting("RefreshInterval", "2");
             using var form = new Form1();
             form.Show();
-            var connection = Get<Button>(form, "btnConnectionStatus");
+            var connection = Ui.Field<Button>(form, "btnConnectionStatus");
             // The API logs into the window, so the window's loop runs while the call waits.
             Func<bool> apiAnswers = () =>
             {
                 var call = Task.Run(() => _stand.Http.GetAsync($"http://localhost:{port}/"));
-                Pump(() => call.IsCompleted, 30);
+                Ui.Pump(() => call.IsCompleted, 30);
                 return call.Status == TaskStatus.RanToCompletion && call.Result.StatusCode == System.Net.HttpStatusCode.NotFound;
             };
 
             for (int run = 0; run < 2; run++)
             {
-                Click(form, "btnStartStop_Click");
-                Assert.Equal($"Status: Running on Port {port}", Get<Label>(form, "lblStatus").Text);
+                Ui.Click(form, "btnStartStop_Click");
+                Assert.Equal($"Status: Running on Port {port}", Ui.Field<Label>(form, "lblStatus").Text);
                 Assert.True(apiAnswers());
-                var popup = Get<QRCodeForm>(form, "_qrCodeForm");
+                var popup = Ui.Field<QRCodeForm>(form, "_qrCodeForm");
                 Assert.True(popup.Visible);
 
-                Pump(() => _stand.Control("scan", "+919812345678").Result == System.Net.HttpStatusCode.OK, 30);
-                Pump(() => connection.Text == "Connected", 30);
-                Assert.Equal("+919812345678", Get<Button>(form, "btnDeviceStatus").Text);
+                Ui.Pump(() => _stand.Control("scan", "+919812345678").Result == System.Net.HttpStatusCode.OK, 30);
+                Ui.Pump(() => connection.Text == "Connected", 30);
+                Assert.Equal("+919812345678", Ui.Field<Button>(form, "btnDeviceStatus").Text);
                 Assert.False(popup.Visible);
 
+                // Queued after the sender's first run, so only RefreshInterval (2 s, not 30) sends it.
+                int id = _db.LogTransfer(new Models.TransferLog { TxnId = "BULK_F" + run, Mobile = "919800000021", Message = "queued", Type = "TEXT", Status = "PENDING", Response = "", Timestamp = DateTime.UtcNow });
+                Ui.Pump(() => _db.GetLogsByStatus("SUCCESS").Any(l => l.LogId == id), 15);
+
                 _stand.Control("unpair").Wait();
-                Pump(() => connection.Text == "Not Connected", 30);
+                Ui.Pump(() => connection.Text == "Not Connected", 30);
                 Assert.True(popup.Visible);
 
-                Click(form, "btnStartStop_Click");
-                Assert.Equal("Status: Stopped", Get<Label>(form, "lblStatus").Text);
+                Ui.Click(form, "btnStartStop_Click");
+                Assert.Equal("Status: Stopped", Ui.Field<Label>(form, "lblStatus").Text);
                 Assert.False(apiAnswers());
             }
+        }
+
+        [Fact]
+        public void PortDialogRefreshesTheEndpointAndTheMenusOpenTheirWindows()
+        {
+            using var form = new Form1();
+            form.Show();
+            using var boxes = new MessageBoxAnswerer();
+            using var typist = new System.Windows.Forms.Timer { Interval = 100 };
+            typist.Tick += (s, e) =>
+            {
+                foreach (var dialog in Application.OpenForms.OfType<PortSettingsForm>().ToList())
+                {
+                    Ui.Field<TextBox>(dialog, "txtPort").Text = "8099";
+                    Ui.Field<Button>(dialog, "btnSave").PerformClick();
+                }
+            };
+            typist.Start();
+            Ui.Click(form, "portSettingToolStripMenuItem_Click");
+            Assert.Contains("http://localhost:8099/api/rcs/send", Ui.Field<Label>(form, "lblApiEndpoint").Text);
+
+            Ui.Click(form, "apiDocsToolStripMenuItem_Click");
+            using var docs = Application.OpenForms.OfType<ApiDocsForm>().Single();
+            Assert.Contains("http://localhost:8099/api/rcs/check?mobile=", Ui.Field<TextBox>(docs, "txtDocs").Text);
+
+            Ui.Click(form, "aboutToolStripMenuItem_Click");
+            Assert.Equal(new[] { "Success", "About" }, boxes.Captions);
         }
 
         [Fact]
@@ -122,7 +133,7 @@ namespace RCSMessage.Tests
             using var newer = new StandInServer(StandInFixture.FreePort(), "99.0.0");
             newer.Start();
             _db.SaveSetting("VendorApiUrl", newer.BaseUrl);
-            using (var form = new Form1()) Pump(() => HasBanner(form, "99.0.0"), 15);
+            using (var form = new Form1()) Ui.Pump(() => HasBanner(form, "99.0.0"), 15);
 
             using var same = new StandInServer(StandInFixture.FreePort(), Application.ProductVersion);
             same.Start();
@@ -130,7 +141,7 @@ namespace RCSMessage.Tests
             using (var form = new Form1())
             {
                 var until = DateTime.UtcNow.AddSeconds(3);
-                Pump(() => DateTime.UtcNow > until, 5);
+                Ui.Pump(() => DateTime.UtcNow > until, 5);
                 Assert.False(HasBanner(form, Application.ProductVersion));
             }
         }
