@@ -35,7 +35,9 @@ namespace RCSMessage.Tests
 
             string recent = "DB_" + Guid.NewGuid().ToString("N");
             Log(recent, "FAILED", DateTime.UtcNow.AddDays(1));
-            Assert.Equal(recent, _db.GetRecentLogs(30).First().TxnId);
+            var newest = _db.GetRecentLogs(30);
+            Assert.Contains(newest, l => l.TxnId == recent);
+            Assert.Equal(newest.Select(l => l.Timestamp).OrderByDescending(t => t), newest.Select(l => l.Timestamp));
         }
 
         [Fact]
