@@ -387,8 +387,6 @@ namespace RCSMessage
         {
             try
             {
-                var savedPassword = _dbService.GetSetting("LoginPassword");
-                if (!string.IsNullOrEmpty(savedPassword)) btnConnectionStatus.Text = savedPassword;
                 UpdateApiEndpointLabel();
             }
             catch (Exception ex) { AddLog("Error loading settings: " + ex.Message); }
@@ -1046,13 +1044,16 @@ namespace RCSMessage
             // Optimization: If row count same, just update cells to avoid flicker
             if (dgvHistory.Rows.Count == logs.Count)
             {
-                // Same-count path: only Status is compared row by row. For example, with 30 rows
-                // before and after, one row going from PENDING to SUCCESS updates that cell's text
-                // and color.
+                // Same-count path: each row is checked for the log it holds (its Tag) and its
+                // Status. For example, with 30 rows before and after, one row going from PENDING
+                // to SUCCESS updates that cell's text and color.
                 bool changed = false;
                 for (int i = 0; i < logs.Count; i++)
                 {
                     var row = dgvHistory.Rows[i];
+                    // A newer log moves every row down, so a row holding another log forces the
+                    // rebuild even when the statuses line up.
+                    if (!Equals(row.Tag, logs[i].LogId)) changed = true;
                     if (row.Cells["Status"].Value?.ToString() != logs[i].Status)
                     {
                         changed = true;
@@ -1062,7 +1063,7 @@ namespace RCSMessage
                         else row.Cells["Status"].Style.ForeColor = Color.Orange;
                     }
                 }
-                // Returns only when no status differed. When one did, control falls through to the
+                // Returns only when no row changed. When one did, control falls through to the
                 // full rebuild below.
                 if (!changed) return;
             }
@@ -1084,6 +1085,7 @@ namespace RCSMessage
                     log.Status,
                     log.Response
                 );
+                dgvHistory.Rows[rowIdx].Tag = log.LogId;
                 
                 // SUCCESS is green, FAILED is red, and any other status, including PENDING or
                 // null, is orange. The in-place path above uses the same mapping.

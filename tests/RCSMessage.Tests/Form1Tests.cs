@@ -34,12 +34,22 @@ namespace RCSMessage.Tests
         public void OpensWithEndpointHistoryAndTrialCountdown()
         {
             _db.SaveSetting("ApiPort", "8085");
-            _db.LogTransfer(new Models.TransferLog { TxnId = "F1", Mobile = "919800000020", Message = "shown", Type = "TEXT", Status = "SUCCESS", Response = "", Timestamp = DateTime.UtcNow.AddYears(1) });
+            _db.SaveSetting("LoginPassword", "secret");
+            var at = DateTime.UtcNow.AddYears(1);
+            Action<string, int> log = (mobile, second) => _db.LogTransfer(new Models.TransferLog { TxnId = "F1", Mobile = mobile, Message = "shown", Type = "TEXT", Status = "SUCCESS", Response = "", Timestamp = at.AddSeconds(second) });
+            for (int i = 0; i < 30; i++) log("919800000020", i);
             using var form = new Form1();
             form.Show();
+            var history = Ui.Field<DataGridView>(form, "dgvHistory");
+            var firstShown = history.Rows[0].Cells["Mobile"].Value.ToString();
+            // A newer row shows at the next reload, though all 30 statuses stay the same.
+            log("919800000023", 60);
+            Ui.Click(form, "historyRefreshTimer_Tick");
+            _db.ClearLogs("ALL", at.AddDays(-1), at.AddDays(1));
 
             Assert.Contains("http://localhost:8085/api/rcs/send (POST)", Ui.Field<Label>(form, "lblApiEndpoint").Text);
-            Assert.Equal("919800000020", Ui.Field<DataGridView>(form, "dgvHistory").Rows[0].Cells["Mobile"].Value);
+            Assert.Equal("Not Connected", Ui.Field<Button>(form, "btnConnectionStatus").Text);
+            Assert.Equal(("919800000020", "919800000023"), (firstShown, history.Rows[0].Cells["Mobile"].Value.ToString()));
             var countdown = Ui.Field<Label>(form, "_lblTrialCountdown");
             Ui.Pump(() => countdown.Text.StartsWith("Trial remaining: 2d 23h"), 5);
             Assert.True(Ui.Field<Button>(form, "_btnBuyCountdown").Visible && Ui.Field<Button>(form, "btnStartStop").Enabled);
