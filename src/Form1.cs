@@ -469,8 +469,8 @@ namespace RCSMessage
 
         /// <summary>
         /// Starts browser automation and then the API server using stored settings. On any
-        /// exception a message box is shown and _isServerRunning stays false, so the UI still reads
-        /// Stopped.
+        /// exception the browser is closed again, a message box is shown and _isServerRunning stays
+        /// false, so the UI still reads Stopped.
         /// </summary>
         private void StartServer()
         {
@@ -524,6 +524,7 @@ namespace RCSMessage
             {
                 // Log to console so it shows up in overall logs
                 Console.WriteLine($"SERVER_START_ERROR: {ex}");
+                _automationService.Dispose();
                 MessageBox.Show("Failed to start server: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
