@@ -265,6 +265,7 @@ namespace RCSMessage.Services
                     TxnId = reader["TxnId"].ToString() ?? "",
                     Mobile = reader["Mobile"].ToString() ?? "",
                     Message = reader["Message"].ToString() ?? "",
+                    Type = (reader["Type"] != DBNull.Value) ? (reader["Type"].ToString() ?? "TEXT") : "TEXT",
                     Amount = Convert.ToDecimal(reader["Amount"]),
                     Status = reader["Status"].ToString() ?? "",
                     Response = reader["Response"].ToString() ?? "",
@@ -305,6 +306,8 @@ namespace RCSMessage.Services
                     TxnId = reader["TxnId"].ToString() ?? "",
                     Mobile = reader["Mobile"].ToString() ?? "",
                     Message = reader["Message"].ToString() ?? "",
+                    Type = (reader["Type"] != DBNull.Value) ? (reader["Type"].ToString() ?? "TEXT") : "TEXT",
+                    Amount = Convert.ToDecimal(reader["Amount"]),
                     Status = reader["Status"].ToString() ?? "",
                     Response = reader["Response"].ToString() ?? "",
                     Timestamp = Convert.ToDateTime(reader["Timestamp"])

@@ -17,7 +17,7 @@ namespace RCSMessage.Tests
 
         private int Log(string txnId, string status, DateTime timestamp) => _db.LogTransfer(new TransferLog
         {
-            TxnId = txnId, Mobile = "919000000001", Message = "hello " + txnId, Type = "TEXT", Status = status, Response = "r", Timestamp = timestamp
+            TxnId = txnId, Mobile = "919000000001", Message = "hello " + txnId, Type = "TEXT", Amount = 2.5m, Status = status, Response = "r", Timestamp = timestamp
         });
 
         [Fact]
@@ -63,12 +63,13 @@ namespace RCSMessage.Tests
         {
             string txn = "Q_" + Guid.NewGuid().ToString("N");
             int id = Log(txn, "PENDING", DateTime.UtcNow);
-            Assert.Contains(_db.GetPendingMessages(), l => l.LogId == id && l.TxnId == txn && l.Message == "hello " + txn);
+            Assert.Contains(_db.GetPendingMessages(), l => l.LogId == id && l.TxnId == txn && l.Message == "hello " + txn && l.Type == "TEXT");
 
             _db.UpdateMessageStatus(id, "SUCCESS", "Message sent");
 
             Assert.DoesNotContain(_db.GetPendingMessages(), l => l.LogId == id);
-            Assert.Equal("Message sent", _db.GetLogsByStatus("SUCCESS").Single(l => l.LogId == id).Response);
+            var sent = _db.GetLogsByStatus("SUCCESS").Single(l => l.LogId == id);
+            Assert.Equal(("Message sent", "TEXT", 2.5m), (sent.Response, sent.Type, sent.Amount));
         }
 
         [Fact]
