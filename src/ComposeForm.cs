@@ -260,8 +260,9 @@ namespace RCSMessage
                     if (!string.IsNullOrEmpty(mobile) && !string.IsNullOrEmpty(msg))
                     {
                         // Uses the same last-eight-tick-digits scheme as the single send, with a
-                        // BULK_ prefix.
-                        string txnId = "BULK_" + DateTime.Now.Ticks.ToString().Substring(10);
+                        // BULK_ prefix and the row's index, so rows queued within one clock tick
+                        // still get their own IDs.
+                        string txnId = "BULK_" + DateTime.Now.Ticks.ToString().Substring(10) + "_" + _bulkData.Rows.IndexOf(row);
                         var log = new TransferLog
                         {
                             TxnId = txnId,

@@ -64,6 +64,7 @@ namespace RCSMessage.Tests
                 Assert.Equal("Success", boxes.Captions.Single());
                 Assert.Contains(pending, l => l.Mobile == "919800000041" && l.Message == "Hello, world" && l.TxnId.StartsWith("BULK_"));
                 Assert.Contains(pending, l => l.Mobile == "919800000042" && l.Message == "Second");
+                Assert.Equal(pending.Count, pending.Select(l => l.TxnId).Distinct().Count());
             }
             finally { _db.ClearLogs("PENDING", DateTime.MinValue, DateTime.MaxValue); }
         }
