@@ -34,7 +34,7 @@ namespace RCSMessage
         private readonly ApiServer _apiServer;
         /// <summary>
         /// Set true only after both browser automation and the API server start without throwing,
-        /// and set back to false in StopServer. Start/Stop and the credential buttons branch on it.
+        /// and set back to false in StopServer. Start/Stop and the session buttons branch on it.
         /// </summary>
         private bool _isServerRunning = false;
         /// <summary>
@@ -68,12 +68,12 @@ namespace RCSMessage
         private Button? _btnBuyCountdown;
 
         // Designer Controls (Declaration)
-        private GroupBox grpCredentials = null!;
+        private GroupBox grpAuthentication = null!;
         private Button btnDeviceStatus = null!;
-        private Label lblPassword = null!;
+        private Label lblConnection = null!;
         private Button btnConnectionStatus = null!;
-        private Label lblMobile = null!;
-        private Button btnSaveCredentials = null!;
+        private Label lblDevice = null!;
+        private Button btnRefreshSession = null!;
         private Button btnAutoLogin = null!;
         private MenuStrip menuStrip1 = null!;
         private ToolStripMenuItem fileToolStripMenuItem = null!;
@@ -614,7 +614,7 @@ namespace RCSMessage
         /// <summary>
         /// Requires a running server; otherwise it warns and returns.
         /// </summary>
-        private void btnSaveCredentials_Click(object sender, EventArgs e)
+        private void btnRefreshSession_Click(object sender, EventArgs e)
         {
             try
             {
@@ -1130,12 +1130,12 @@ namespace RCSMessage
             this.lblWebsite = new Label();
             this.btnWhatsApp = new Button();
             this.btnCompose = new Button();
-            this.grpCredentials = new GroupBox();
-            this.lblMobile = new Label();
+            this.grpAuthentication = new GroupBox();
+            this.lblDevice = new Label();
             this.btnDeviceStatus = new Button();
-            this.lblPassword = new Label();
+            this.lblConnection = new Label();
             this.btnConnectionStatus = new Button();
-            this.btnSaveCredentials = new Button();
+            this.btnRefreshSession = new Button();
             this.btnAutoLogin = new Button();
             this.dgvHistory = new DataGridView();
             this.historyRefreshTimer = new System.Windows.Forms.Timer();
@@ -1161,7 +1161,7 @@ namespace RCSMessage
             this.successReportsToolStripMenuItem = new ToolStripMenuItem();
             this.failureReportsToolStripMenuItem = new ToolStripMenuItem();
             this.menuStrip1.SuspendLayout();
-            this.grpCredentials.SuspendLayout();
+            this.grpAuthentication.SuspendLayout();
             this.SuspendLayout();
 
             // lblTitle
@@ -1200,28 +1200,28 @@ namespace RCSMessage
             this.btnStartStop.UseVisualStyleBackColor = false;
             this.btnStartStop.Click += new EventHandler(this.btnStartStop_Click);
 
-            // grpCredentials
-            this.grpCredentials.Controls.Add(this.btnAutoLogin);
-            this.grpCredentials.Controls.Add(this.btnSaveCredentials);
-            this.grpCredentials.Controls.Add(this.btnConnectionStatus);
-            this.grpCredentials.Controls.Add(this.lblPassword);
-            this.grpCredentials.Controls.Add(this.btnDeviceStatus);
-            this.grpCredentials.Controls.Add(this.lblMobile);
-            this.grpCredentials.Font = new Font("Segoe UI", 10F, FontStyle.Bold);
-            this.grpCredentials.Location = new Point(180, 160);
-            this.grpCredentials.Name = "grpCredentials";
-            this.grpCredentials.Size = new Size(640, 60);
-            this.grpCredentials.TabIndex = 6;
-            this.grpCredentials.TabStop = false;
-            this.grpCredentials.Text = "Google Messages Authentication (Scan QR Code)";
+            // grpAuthentication
+            this.grpAuthentication.Controls.Add(this.btnAutoLogin);
+            this.grpAuthentication.Controls.Add(this.btnRefreshSession);
+            this.grpAuthentication.Controls.Add(this.btnConnectionStatus);
+            this.grpAuthentication.Controls.Add(this.lblConnection);
+            this.grpAuthentication.Controls.Add(this.btnDeviceStatus);
+            this.grpAuthentication.Controls.Add(this.lblDevice);
+            this.grpAuthentication.Font = new Font("Segoe UI", 10F, FontStyle.Bold);
+            this.grpAuthentication.Location = new Point(180, 160);
+            this.grpAuthentication.Name = "grpAuthentication";
+            this.grpAuthentication.Size = new Size(640, 60);
+            this.grpAuthentication.TabIndex = 6;
+            this.grpAuthentication.TabStop = false;
+            this.grpAuthentication.Text = "Google Messages Authentication (Scan QR Code)";
 
-            // lblMobile
-            this.lblMobile.AutoSize = true;
-            this.lblMobile.Font = new Font("Segoe UI", 9F);
-            this.lblMobile.Location = new Point(15, 25);
-            this.lblMobile.Name = "lblMobile";
-            this.lblMobile.Size = new Size(47, 15);
-            this.lblMobile.Text = "Device:";
+            // lblDevice
+            this.lblDevice.AutoSize = true;
+            this.lblDevice.Font = new Font("Segoe UI", 9F);
+            this.lblDevice.Location = new Point(15, 25);
+            this.lblDevice.Name = "lblDevice";
+            this.lblDevice.Size = new Size(47, 15);
+            this.lblDevice.Text = "Device:";
 
             // btnDeviceStatus
             this.btnDeviceStatus.Font = new Font("Segoe UI", 9F, FontStyle.Bold);
@@ -1236,13 +1236,13 @@ namespace RCSMessage
             this.btnDeviceStatus.Enabled = false;
             this.btnDeviceStatus.TabStop = false;
 
-            // lblPassword
-            this.lblPassword.AutoSize = true;
-            this.lblPassword.Font = new Font("Segoe UI", 9F);
-            this.lblPassword.Location = new Point(260, 25);
-            this.lblPassword.Name = "lblPassword";
-            this.lblPassword.Size = new Size(60, 15);
-            this.lblPassword.Text = "Status:";
+            // lblConnection
+            this.lblConnection.AutoSize = true;
+            this.lblConnection.Font = new Font("Segoe UI", 9F);
+            this.lblConnection.Location = new Point(260, 25);
+            this.lblConnection.Name = "lblConnection";
+            this.lblConnection.Size = new Size(60, 15);
+            this.lblConnection.Text = "Status:";
 
             // btnConnectionStatus
             this.btnConnectionStatus.Font = new Font("Segoe UI", 9F, FontStyle.Bold);
@@ -1257,16 +1257,16 @@ namespace RCSMessage
             this.btnConnectionStatus.Enabled = false;
             this.btnConnectionStatus.TabStop = false;
 
-            // btnSaveCredentials
-            this.btnSaveCredentials.BackColor = Color.Gray;
-            this.btnSaveCredentials.Font = new Font("Segoe UI", 9F, FontStyle.Bold);
-            this.btnSaveCredentials.ForeColor = Color.White;
-            this.btnSaveCredentials.Location = new Point(490, 20);
-            this.btnSaveCredentials.Name = "btnSaveCredentials";
-            this.btnSaveCredentials.Size = new Size(70, 27);
-            this.btnSaveCredentials.Text = "Refresh";
-            this.btnSaveCredentials.UseVisualStyleBackColor = false;
-            this.btnSaveCredentials.Click += new EventHandler(btnSaveCredentials_Click);
+            // btnRefreshSession
+            this.btnRefreshSession.BackColor = Color.Gray;
+            this.btnRefreshSession.Font = new Font("Segoe UI", 9F, FontStyle.Bold);
+            this.btnRefreshSession.ForeColor = Color.White;
+            this.btnRefreshSession.Location = new Point(490, 20);
+            this.btnRefreshSession.Name = "btnRefreshSession";
+            this.btnRefreshSession.Size = new Size(70, 27);
+            this.btnRefreshSession.Text = "Refresh";
+            this.btnRefreshSession.UseVisualStyleBackColor = false;
+            this.btnRefreshSession.Click += new EventHandler(btnRefreshSession_Click);
 
             // btnAutoLogin
             this.btnAutoLogin.BackColor = Color.Blue;
@@ -1525,7 +1525,7 @@ namespace RCSMessage
             this.AutoScaleDimensions = new SizeF(7F, 15F);
             this.AutoScaleMode = AutoScaleMode.Font;
             this.ClientSize = new Size(1500, 750);
-            this.Controls.Add(this.grpCredentials);
+            this.Controls.Add(this.grpAuthentication);
             this.Controls.Add(this.lblTitle);
             this.Controls.Add(this.lblStatus);
             this.Controls.Add(this.lblApiEndpoint);
@@ -1543,8 +1543,8 @@ namespace RCSMessage
             this.Text = "RCS Message | Example Vendor Helpline: +91-9000000001";
             this.menuStrip1.ResumeLayout(false);
             this.menuStrip1.PerformLayout();
-            this.grpCredentials.ResumeLayout(false);
-            this.grpCredentials.PerformLayout();
+            this.grpAuthentication.ResumeLayout(false);
+            this.grpAuthentication.PerformLayout();
             this.ResumeLayout(false);
             this.PerformLayout();
             this.menuStrip1.BringToFront();
