@@ -282,7 +282,7 @@ namespace RCSMessage
             _trialTimer.Start();
 
             // Enable double buffering for DataGridView to prevent flickering during history refresh
-            try { dgvHistory.GetType().GetProperty("DoubleBuffered", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.SetValue(dgvHistory, true, null); } catch { }
+            try { dgvHistory.GetType().GetProperty("DoubleBuffered", BindingFlags.Instance | BindingFlags.NonPublic)?.SetValue(dgvHistory, true, null); } catch { }
         }
 
         /// <summary>
@@ -1015,7 +1015,7 @@ namespace RCSMessage
         /// Marshals to the UI thread and creates the six columns on the first call. It then either
         /// patches Status cells in place or rebuilds every row.
         /// </summary>
-        private void UpdateHistoryGrid(System.Collections.Generic.List<RCSMessage.Models.TransferLog> logs)
+        private void UpdateHistoryGrid(List<TransferLog> logs)
         {
             if (dgvHistory.InvokeRequired)
             {
@@ -1385,7 +1385,6 @@ namespace RCSMessage
             // fileToolStripMenuItem
             this.fileToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { this.exitToolStripMenuItem });
             this.fileToolStripMenuItem.Name = "fileToolStripMenuItem";
-            this.fileToolStripMenuItem.Size = new Size(37, 20);
             this.fileToolStripMenuItem.Size = new Size(37, 20);
             this.fileToolStripMenuItem.Text = "File";
 
