@@ -71,14 +71,14 @@ namespace RCSMessage
             lblTitle.ForeColor = Color.Navy;
 
             // Filters
-            var lbl1 = new Label { Text = "From Date:", Location = new Point(20, 65), AutoSize = true, Font = new Font("Segoe UI", 9F, FontStyle.Bold) };
+            var lblFrom = new Label { Text = "From Date:", Location = new Point(20, 65), AutoSize = true, Font = new Font("Segoe UI", 9F, FontStyle.Bold) };
             dtpFrom.Format = DateTimePickerFormat.Custom;
             dtpFrom.CustomFormat = "dd-MM-yyyy HH:mm:ss";
             dtpFrom.Location = new Point(100, 62);
             dtpFrom.Size = new Size(180, 25);
             dtpFrom.Value = DateTime.Now.Date;
 
-            var lbl2 = new Label { Text = "To Date:", Location = new Point(300, 65), AutoSize = true, Font = new Font("Segoe UI", 9F, FontStyle.Bold) };
+            var lblTo = new Label { Text = "To Date:", Location = new Point(300, 65), AutoSize = true, Font = new Font("Segoe UI", 9F, FontStyle.Bold) };
             dtpTo.Format = DateTimePickerFormat.Custom;
             dtpTo.CustomFormat = "dd-MM-yyyy HH:mm:ss";
             dtpTo.Location = new Point(360, 62);
@@ -87,13 +87,13 @@ namespace RCSMessage
 
             if (_statusFilter == "ALL")
             {
-                var lbl3 = new Label { Text = "Status:", Location = new Point(560, 65), AutoSize = true, Font = new Font("Segoe UI", 9F, FontStyle.Bold) };
+                var lblStatus = new Label { Text = "Status:", Location = new Point(560, 65), AutoSize = true, Font = new Font("Segoe UI", 9F, FontStyle.Bold) };
                 cmbStatus.Items.AddRange(new object[] { "ALL", "SUCCESS", "FAILED", "PENDING" });
                 cmbStatus.SelectedIndex = 0;
                 cmbStatus.Location = new Point(610, 62);
                 cmbStatus.Size = new Size(100, 25);
                 cmbStatus.DropDownStyle = ComboBoxStyle.DropDownList;
-                Controls.Add(lbl3);
+                Controls.Add(lblStatus);
                 Controls.Add(cmbStatus);
             }
 
@@ -112,7 +112,7 @@ namespace RCSMessage
             btnExport.Size = new Size(120, 30);
             btnExport.FlatStyle = FlatStyle.Flat;
             btnExport.Font = new Font("Segoe UI", 9F, FontStyle.Bold);
-            btnExport.Click += (s, e) => ExportToExcel();
+            btnExport.Click += (s, e) => ExportToCsv();
 
             btnClear.Text = "🗑️ Clear Data";
             btnClear.BackColor = Color.Crimson;
@@ -153,9 +153,9 @@ namespace RCSMessage
             ClientSize = new Size(1280, 750);
             Controls.Add(lblTitle);
             Controls.Add(dgvReports);
-            Controls.Add(lbl1);
+            Controls.Add(lblFrom);
             Controls.Add(dtpFrom);
-            Controls.Add(lbl2);
+            Controls.Add(lblTo);
             Controls.Add(dtpTo);
             Controls.Add(btnFilter);
             Controls.Add(btnExport);
@@ -203,7 +203,7 @@ namespace RCSMessage
             }
         }
 
-        private void ExportToExcel()
+        private void ExportToCsv()
         {
             try
             {
