@@ -91,13 +91,12 @@ namespace RCSMessage
             tabPageSingle.BackColor = Color.FromArgb(248, 249, 250);
             tabPageSingle.Size = new Size(792, 500);
 
-            lblMobile.Text = "RECIPIENT MOBILE NUMBER";
+            lblMobile.Text = "RECIPIENT MOBILE NUMBER (e.g. 919000000001)";
             lblMobile.Font = new Font("Segoe UI Semibold", 10F);
             lblMobile.Location = new Point(30, 30);
             lblMobile.AutoSize = true;
 
             txtMobile.Font = new Font("Segoe UI", 12F);
-            lblMobile.Text += " (e.g. 919000000001)";
             txtMobile.Location = new Point(30, 55);
             txtMobile.Size = new Size(730, 29);
 
